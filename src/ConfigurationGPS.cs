@@ -59,9 +59,7 @@ namespace GPS
                 child.AddComponent("TrackedSats");
                 child.AddComponent("HDOP");
                 child.AddComponent("Altitude");
-                // This name is spelled "GeoidHeigth", while PacketGPSChannel checks "GeoidHeight",
-                // so the two names do not match.
-                child.AddComponent("GeoidHeigth");
+                child.AddComponent("GeoidHeight");
                 child.AddComponent("FixType");
                 child.AddComponent("PDOP");
                 child.AddComponent("VDOP");
