@@ -13,7 +13,7 @@ public class ChannelTests
         "HDOP", "Altitude", "GeoidHeight", "FixType", "PDOP", "VDOP", "VisibleSats"
     };
 
-    private static HostNode System(HostNode configuration)
+    private static HostNode AddSystem(HostNode configuration)
     {
         var system = new HostNode("GPS", new SystemGPS(), () => new PacketGPSChannel());
         configuration.AddChild(system);
@@ -29,8 +29,8 @@ public class ChannelTests
     public void DetectionAddsTheChannelsToEveryChild()
     {
         var configuration = new HostNode("Configuration", new ConfigurationGPS(), null);
-        var first = System(configuration);
-        var second = System(configuration);
+        var first = AddSystem(configuration);
+        var second = AddSystem(configuration);
 
         ((IMalConfigurationExtensionV3)configuration.Extension).PostDetectHardware();
 
@@ -45,7 +45,7 @@ public class ChannelTests
     public void UserCreateSetsTaskAndDecimals()
     {
         var configuration = new HostNode("Configuration", new ConfigurationGPS(), null);
-        var system = System(configuration);
+        var system = AddSystem(configuration);
         ((IMalConfigurationExtensionV3)configuration.Extension).PostDetectHardware();
 
         ((SystemGPS)system.Extension).InitAfterUserCreate();

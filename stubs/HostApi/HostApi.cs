@@ -71,7 +71,7 @@ namespace IPETRONIK.IPEmotion.Acquisition.MalApi
         public Func<IMalNodeExtension> ComponentExtension { get; }
         public List<IMalNode> ChildMalNodeList { get; } = new List<IMalNode>();
         public List<IMalNodeExtension> ChildExtensionList { get; } = new List<IMalNodeExtension>();
-        public Dictionary<string, object> Parameters { get; } = new Dictionary<string, object>();
+        private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         public List<string> StatusInformation { get; } = new List<string>();
         public List<string> Trace { get; } = new List<string>();
         public SpecialTask SpecialTask { get; set; }
@@ -91,13 +91,13 @@ namespace IPETRONIK.IPEmotion.Acquisition.MalApi
         public object GetParameter(string name)
         {
             object value;
-            Parameters.TryGetValue(name, out value);
+            parameters.TryGetValue(name, out value);
             return value;
         }
 
         public void SetParameter(string name, object value)
         {
-            Parameters[name] = value;
+            parameters[name] = value;
         }
 
         public void AddStatusInformation(string text)
