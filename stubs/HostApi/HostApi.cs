@@ -53,8 +53,8 @@ namespace IPETRONIK.IPEmotion.Acquisition.MalApi
 
     /// <summary>
     /// A node as the host keeps it: its extension, parameters, children with their extensions,
-    /// and the status and trace lines it was given. Components added to it get a new extension
-    /// from the factory the host was given for this node.
+    /// and the status lines it was given; trace lines go to the console only. Components added to
+    /// it get a new extension from the factory the host was given for this node.
     /// </summary>
     public class HostNode : IMalChannel
     {
@@ -73,7 +73,6 @@ namespace IPETRONIK.IPEmotion.Acquisition.MalApi
         public List<IMalNodeExtension> ChildExtensionList { get; } = new List<IMalNodeExtension>();
         private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         public List<string> StatusInformation { get; } = new List<string>();
-        public List<string> Trace { get; } = new List<string>();
         public SpecialTask SpecialTask { get; set; }
         public int DigitsAfterDecimalPoint { get; set; }
 
@@ -108,7 +107,6 @@ namespace IPETRONIK.IPEmotion.Acquisition.MalApi
 
         public void TraceInformation(string text)
         {
-            Trace.Add(text);
             Console.WriteLine("[trace] " + text);
         }
     }
