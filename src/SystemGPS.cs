@@ -27,9 +27,7 @@ namespace GPS
         /// </summary>
         public void InitAfterUserCreate()
         {
-            List<IMalNodeExtension> childs = malNode.ChildExtensionList;
-
-            foreach (IMalNodeExtension child in childs)
+            foreach (IMalNodeExtension child in malNode.ChildExtensionList)
             {
                 PacketGPSChannel packet = child as PacketGPSChannel;
                 if (packet != null)
@@ -306,8 +304,7 @@ namespace GPS
         {
             // Removes every character other than C, O, M and digits; for example "\\.\COM3"
             // becomes "COM3".
-            string serialPortName = Regex.Replace(portName, @"[^COM0-9]", "");
-            return serialPortName;
+            return Regex.Replace(portName, @"[^COM0-9]", "");
         }
 
         /// <summary>
