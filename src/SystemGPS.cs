@@ -143,7 +143,7 @@ namespace GPS
                         malNode.TraceInformation("Trying to open port " + serialPort.PortName);
                         serialPort.Open();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         malNode.TraceInformation("Opening port " + serialPort.PortName + " failed");
                         continue;
@@ -162,7 +162,7 @@ namespace GPS
                         //detection failes in many cases at first call, so try it twice 
                         line = serialPort.ReadLine();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         malNode.TraceInformation("Timeout reading port " + serialPort.PortName);
                         serialPort.Close();
@@ -256,7 +256,7 @@ namespace GPS
                         serialPort.Open();
                         serialPorts.Add(serialPort.PortName);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                     }
                     finally
