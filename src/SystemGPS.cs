@@ -3,7 +3,6 @@ using IPETRONIK.Shared.Types;
 using Microsoft.Win32;
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.IO.Ports;
 using System.Management;
 using System.Text.RegularExpressions;
